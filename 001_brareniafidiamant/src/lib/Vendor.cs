@@ -1,0 +1,167 @@
+using System.Collections.Generic;
+using System.Web.Services.Protocols;
+using brarenia.fi.diamant.webServices.VendorService;
+using brarenia.dv;
+using DiamantVendor = brarenia.fi.diamant.webServices.VendorService.Vendor;
+using DiamantAddress = brarenia.fi.diamant.webServices.AdressService.Address;
+using AddressMessage = brarenia.fi.diamant.webServices.AdressService.Message;
+
+
+namespace brarenia.fi.diamant.lib
+{
+    /// <summary>
+    /// Reads vendors from the vendor service and maps them, with their info address when requested,
+    /// onto flat objects.
+    /// </summary>
+    internal static class Vendor
+    {
+        /// <summary>
+        /// Suchen der Kreditoren mit der gewünschtne AccountNo im Diamant
+        /// </summary>
+        /// <param name="sessionKey">Diamant sessionKey</param>
+        /// <param name="AccountNo">AccountNo im Diamant, kann mit * auf den Inhalt eingeschränkt werden</param>
+        /// <param name="message">Messages in case of an error</param>
+        /// <param name="loadAddress">Compolete Address should be loaded or not, form false for faster service calls</param>
+        /// <param name="timeout">Services can be pretty stow, custome timeout</param>
+        /// <returns></returns>
+        internal static List<XdvObject> GetVendorBySearch(string sessionKey, string AccountNo, out Message[] message
+            , bool loadAddress = true
+            , int timeout = 3000000)
+        {
+            List<XdvObject> result = new List<XdvObject>();
+
+            VendorService service = HtmlHelper.CorrectURL(new VendorService()) as VendorService;
+            message = null;
+            // The default timeout of 3000000 ms is 50 minutes, since loading all vendors can be
+            // slow.
+            service.Timeout = timeout;
+            DiamantVendor vendor = new DiamantVendor();
+            // The account number doubles as the key filter; "*" selects all vendors.
+            vendor.Key = AccountNo;
+
+            SearchParameters par = new SearchParameters();
+
+            DiamantVendor[] venArray = service.LoadTab(sessionKey, vendor, 0, FieldToLoad(), par, out message);
+
+            // A null result from LoadTab makes this loop throw.
+            foreach (DiamantVendor ven in venArray)
+            {
+                // get the addresses one by one
+                DiamantAddress add = new DiamantAddress();
+                // Vendors without an info address, or calls with loadAddress false, get an empty
+                // address so the mapping still finds all fields.
+                if (loadAddress && ven.InfoAddressNo != 0)
+                {
+                    AddressMessage[] message1;
+                    // Each address is a separate service call, so loading addresses costs one
+                    // extra round trip per vendor.
+                    add = Address.GetSingleAddress(sessionKey, ven.InfoAddressNo, out message1, true);
+                }
+
+                result.Add(ConvertToXdvObject(ven, add));
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Alle Kreditoren des Mandanten im Diamant auslesen.
+        /// Um die Last des Webservices zu verringern bei Bedarf loadAddress disablen
+        /// </summary>
+        /// <param name="sessionKey">Session of Diamant</param>
+        /// <param name="message">Messages in case of an error</param>
+        /// <param name="loadAddress">Vendor without Addres load is much faster</param>
+        /// <param name="timeout">Web services sometimes are slow for response. adjust timeout</param>
+        /// <returns>List of XdvObject with all the requested Information</returns>
+        internal static List<XdvObject> GetAllVendor(string sessionKey, out Message[] message
+            , bool loadAddress = true
+            , int timeout = 3000000)
+        {
+            // "*" as the search key returns every vendor of the client.
+            return GetVendorBySearch(sessionKey, "*", out message, loadAddress, timeout);
+        }
+
+        /// <summary>
+        /// Struktur des Rückgabeobjekts für den Kreditor festlegen
+        /// </summary>
+        /// <returns></returns>
+        private static VendorUsedFields FieldToLoad()
+        {
+            // Only these fields come back from the service; others read in ConvertToXdvObject stay
+            // at their defaults.
+            VendorUsedFields usedFields = new VendorUsedFields();
+            usedFields.TaxCode = "Y";
+            usedFields.TaxNumber = "Y";
+            usedFields.VATIdentNo = "Y";
+            usedFields.Key = "Y";
+            usedFields.InfoAddressNo = "Y";
+            usedFields.GeneralLedgerAcc = "Y";
+            usedFields.IBANNumber = "Y";
+            usedFields.AccountNo = "Y";
+            usedFields.ChangeDate = "Y";
+            usedFields.Class = "Y";
+            usedFields.CustomerID = "Y";
+            usedFields.TaxNumber = "Y";
+            usedFields.BankSwift = "Y";
+            usedFields.PaymentCondition = "Y";
+            return usedFields;
+        }
+
+        /// <summary>
+        /// Converts Diamant vendor and adress data to xdvobject
+        /// </summary>
+        /// <param name="ven"></param>
+        /// <param name="add"></param>
+        /// <returns></returns>
+        private static XdvObject ConvertToXdvObject(DiamantVendor ven, DiamantAddress add)
+        {
+            // Field names follow the document side: AccountNo becomes both CustomerID and
+            // Account1, the ledger account becomes Account2, VATIdentNo becomes TaxNumber and
+            // TaxNumber becomes TaxId.
+            XdvObject xdvObject = new XdvObject();
+            xdvObject.SetPropertyValue("Key", ven.Key);
+            xdvObject.SetPropertyValue("CustomerID", ven.AccountNo);
+            xdvObject.SetPropertyValue("TaxNumber", ven.VATIdentNo);
+            xdvObject.SetPropertyValue("TaxId", ven.TaxNumber);
+            xdvObject.SetPropertyValue("PaymentTerms", ven.PaymentCondition);
+            xdvObject.SetPropertyValue("Account2", ven.GeneralLedgerAcc);
+            xdvObject.SetPropertyValue("Account1", ven.AccountNo);
+
+            xdvObject.SetPropertyValue("Iban1", ven.IBANNumber);
+            xdvObject.SetPropertyValue("Bic1", ven.BankSwift);
+
+            xdvObject.SetPropertyValue("Telephone", add.Telephone);
+            xdvObject.SetPropertyValue("Telefax", add.Fax);
+            xdvObject.SetPropertyValue("EMail", add.EMail);
+            xdvObject.SetPropertyValue("Website", add.Homepage);
+            xdvObject.SetPropertyValue("CustomerName", add.Name1);
+            xdvObject.SetPropertyValue("Address1", add.Street);
+            xdvObject.SetPropertyValue("Address2", add.POBox);
+
+            xdvObject.SetPropertyValue("Country", add.CountryByNorm);
+            xdvObject.SetPropertyValue("Postcode", add.Postcode);
+            xdvObject.SetPropertyValue("City", add.Town);
+
+            xdvObject.SetPropertyValue("FirstName", add.FirstName);
+            xdvObject.SetPropertyValue("Name1", add.Name1);
+            xdvObject.SetPropertyValue("Name2", add.Name2);
+            xdvObject.SetPropertyValue("Name3", add.Name3);
+            xdvObject.SetPropertyValue("ChangeDateAddress", add.ChangeDate);
+            xdvObject.SetPropertyValue("ChangeDateCreditor", ven.ChangeDate);
+
+            // The remaining properties are added empty so every vendor object has the same
+            // property set.
+            xdvObject.SetPropertyValue("GlobalId", "");
+            xdvObject.SetPropertyValue("CostCenter", "");
+            xdvObject.SetPropertyValue("BookingKey", "");
+            xdvObject.SetPropertyValue("PaymentKey", "");
+            xdvObject.SetPropertyValue("PatternDocumentDate", "");
+            xdvObject.SetPropertyValue("PatternOwnOrderNumber", "");
+            xdvObject.SetPropertyValue("PatternDeliveryDate", "");
+            xdvObject.SetPropertyValue("PatternDocumentNumber", "");
+            xdvObject.SetPropertyValue("PatternPaymentReference", "");
+            xdvObject.SetPropertyValue("PatternCreditor", "");
+
+            return xdvObject;
+        }
+    }
+}
