@@ -137,7 +137,6 @@ namespace brarenia.fi.diamant
         {
             webServices.InvoiceInBookService.Message[] messages;
             var saveSessionMessages = new webServices.SessionService.Message[0];
-            string sessionKey = lib.UserSession.Login(configuration, out saveSessionMessages);
             if(!Login())
                 return false;
 

@@ -58,6 +58,17 @@ namespace brarenia.fi.diamant {
             return null;
         } // AddObject
 
+        public IList<XdvObject> SetObjects( IList<XdvObject> updateObjectsList ) {
+            return null;
+        } // SetObjects
+
+        /// <summary>
+        /// The objects of GetObjects() whose named properties hold the given values.
+        /// </summary>
+        public IList<XdvObject> GetObjects( IList<dvObjectProperty> searchPropertyList ) {
+            return lib.ObjectFilter.Select(GetObjects(), searchPropertyList);
+        } // GetObjects
+
         public IList<XdvObject> GetObjects() {
             // An asterisk is passed as the search term to request all customers.
             return GetObjects("*");

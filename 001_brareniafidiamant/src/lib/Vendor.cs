@@ -43,7 +43,9 @@ namespace brarenia.fi.diamant.lib
 
             DiamantVendor[] venArray = service.LoadTab(sessionKey, vendor, 0, FieldToLoad(), par, out message);
 
-            // A null result from LoadTab makes this loop throw.
+            if (venArray == null)
+                return result;
+
             foreach (DiamantVendor ven in venArray)
             {
                 // get the addresses one by one
@@ -112,7 +114,7 @@ namespace brarenia.fi.diamant.lib
         /// <param name="ven"></param>
         /// <param name="add"></param>
         /// <returns></returns>
-        private static XdvObject ConvertToXdvObject(DiamantVendor ven, DiamantAddress add)
+        internal static XdvObject ConvertToXdvObject(PersAccount ven, DiamantAddress add)
         {
             // Field names follow the document side: AccountNo becomes both CustomerID and
             // Account1, the ledger account becomes Account2, VATIdentNo becomes TaxNumber and

@@ -243,4 +243,116 @@ namespace brarenia.fi.diamant.webServices.VendorService {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://diamant-software/webservices/")]
     public partial class Vendor : PersAccount {
     }
+    
+    /// <remarks/>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://diamant-software/webservices/")]
+    public partial class ServiceData {
+    }
+    
+    /// <remarks/>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://diamant-software/webservices/")]
+    public partial class PersAccount : ServiceData {
+        
+        /// <remarks/>
+        public string Key { get; set; }
+        
+        /// <remarks/>
+        public string AccountNo { get; set; }
+        
+        /// <remarks/>
+        public string VATIdentNo { get; set; }
+        
+        /// <remarks/>
+        public string TaxNumber { get; set; }
+        
+        /// <remarks/>
+        public string PaymentCondition { get; set; }
+        
+        /// <remarks/>
+        public string GeneralLedgerAcc { get; set; }
+        
+        /// <remarks/>
+        public string IBANNumber { get; set; }
+        
+        /// <remarks/>
+        public string BankSwift { get; set; }
+        
+        /// <remarks/>
+        public int InfoAddressNo { get; set; }
+        
+        /// <remarks/>
+        public System.DateTime ChangeDate { get; set; }
+    }
+    
+    /// <remarks/>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://diamant-software/webservices/")]
+    public partial class VendorUsedFields {
+        public string TaxCode { get; set; }
+        public string TaxNumber { get; set; }
+        public string VATIdentNo { get; set; }
+        public string Key { get; set; }
+        public string InfoAddressNo { get; set; }
+        public string GeneralLedgerAcc { get; set; }
+        public string IBANNumber { get; set; }
+        public string AccountNo { get; set; }
+        public string ChangeDate { get; set; }
+        public string Class { get; set; }
+        public string CustomerID { get; set; }
+        public string BankSwift { get; set; }
+        public string PaymentCondition { get; set; }
+    }
+    
+    /// <remarks/>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://diamant-software/webservices/")]
+    public partial class SearchParameters {
+    }
+    
+    /// <remarks/>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://diamant-software/webservices/")]
+    public partial class Message {
+        
+        /// <remarks/>
+        public string Text { get; set; }
+    }
+    
+    /// <remarks/>
+    public delegate void LoadTabCompletedEventHandler(object sender, LoadTabCompletedEventArgs e);
+    
+    /// <remarks/>
+    public delegate void SaveTabCompletedEventHandler(object sender, SaveTabCompletedEventArgs e);
+    
+    /// <remarks/>
+    public delegate void LoadCompletedEventHandler(object sender, LoadCompletedEventArgs e);
+    
+    /// <remarks/>
+    public delegate void SaveCompletedEventHandler(object sender, SaveCompletedEventArgs e);
+    
+    /// <remarks/>
+    public partial class LoadTabCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal LoadTabCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
+    
+    /// <remarks/>
+    public partial class SaveTabCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal SaveTabCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
+    
+    /// <remarks/>
+    public partial class LoadCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal LoadCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
+    
+    /// <remarks/>
+    public partial class SaveCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        internal SaveCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState) {
+        }
+    }
 }
