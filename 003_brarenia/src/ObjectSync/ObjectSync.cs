@@ -13,7 +13,6 @@ using ServiceStack.Text;
 using System.ServiceProcess;
 using System.Timers;
 using System.Threading;
-using brarenia.Configuration;
 using System.Configuration;
 
 namespace brarenia.ObjectSync
@@ -47,6 +46,7 @@ namespace brarenia.ObjectSync
 
         static void Main()
         {
+            XmlConfigurator.Configure();
             // Registered before the service runs so that assemblies in lib and bin resolve while
             // the service is being built.
             currentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolverEventHandler);
@@ -193,6 +193,9 @@ namespace brarenia.ObjectSync
         /// <param name="e"></param>
         private void timerQuickSync_Elapsed(object sender, ElapsedEventArgs e)
         {
+            if (activatedLicense == null)
+                return;
+
             timerCheckIntervall.Stop();
             QuickSyncThread.Log = _Log;
             QuickSyncThread.SyncConfig = syncConfig;

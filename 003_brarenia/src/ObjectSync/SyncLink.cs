@@ -277,7 +277,7 @@ namespace brarenia.ObjectSync
         public void DoWork(string query, int amount = int.MaxValue, int tableNo = 0)
         {
             tableCounter = tableNo;
-            if (this._table.ImportType == ImportType.DBSource)
+            if (this._table.ImportType == ImportType.Odbc)
             {
                 GetOdbcData(query, amount);
             }
@@ -327,9 +327,12 @@ namespace brarenia.ObjectSync
 
             foreach (var r in results)
             {
-                // The change hash here comes from the result object's own GetHashCode, not from
-                // its field values as in the ODBC and Diamant paths.
-                var hash = r.GetHashCode();
+                var hash = 0;
+                foreach (var p in r.GetProperties())
+                {
+                    if (!string.IsNullOrEmpty(p.FieldValueString))
+                        hash = (hash + p.FieldValueString.GetHashCode()) / 2;
+                }
                 var idField = r.GetPropertyValueS("UniqueId");
             
                 if(this.syncBase.Data == null)
@@ -385,7 +388,7 @@ namespace brarenia.ObjectSync
             
             // Only ODBC sources support quick search. For Diamant nothing is read and nothing is
             // written.
-            if (this._table.ImportType == ImportType.DBSource)
+            if (this._table.ImportType == ImportType.Odbc)
             {
                 this.GetQuickSearchResult(keyFieldValue);
             }
@@ -438,7 +441,7 @@ namespace brarenia.ObjectSync
                 // invariant culture ("1234.5" → 1234.5m). Otherwise it is sent as the raw string.
                 object keyParameter = keyFieldValue;
                 decimal numericKey;
-                if (this._table.KeyField.FieldType == FieldTypes.number
+                if (this._table.KeyField.FieldType == FieldTypes.Nummeric
                     && decimal.TryParse(keyFieldValue, NumberStyles.Any, CultureInfo.InvariantCulture, out numericKey))
                     keyParameter = numericKey;
             
@@ -999,13 +1002,13 @@ namespace brarenia.ObjectSync
                         filename = Guid.NewGuid().ToString();
 
                     // Create content
-                    if (this._table.ExportFile == ExportMode.DvImport)
+                    if (this._table.ExportFile == ExportMode.dvimport)
                         this.WriteDvImportFile(updateValues.Value, _workDirectory, filename);
 
-                    if (this._table.ExportFile == ExportMode.Xml)
+                    if (this._table.ExportFile == ExportMode.xml)
                         this.WriteXmlFile(updateValues.Value, _workDirectory, filename);
 
-                    if (this._table.ExportFile == ExportMode.TextFile)
+                    if (this._table.ExportFile == ExportMode.txt)
                         plainFileContent.AppendLine(this.CreateLine(updateValues.Value));
                 }
                 catch (Exception e)
@@ -1017,7 +1020,7 @@ namespace brarenia.ObjectSync
 
                 // Stored hashes are updated only for per-record file modes. In text mode the
                 // shared file is rewritten after every record with all lines collected so far.
-                if (this._table.ExportFile != ExportMode.TextFile)
+                if (this._table.ExportFile != ExportMode.txt)
                     this.UpdateSyncBase(updateValues.Value, updateValues.Key);
                 else
                 {
@@ -1028,7 +1031,7 @@ namespace brarenia.ObjectSync
 
             // Final write of the text file. It holds one tab-separated line per changed record and
             // replaces any file from an earlier run.
-            if (this._table.ExportFile == ExportMode.TextFile)
+            if (this._table.ExportFile == ExportMode.txt)
             {
                 var exportfile = string.Format("{0}\\{1}.txt", _workDirectory, this._table.DocuvitaObjectName);
                 File.WriteAllText(exportfile, plainFileContent.ToString());
