@@ -173,6 +173,8 @@ namespace brarenia.Tests
         {
             var type = Type();
             type.IsActive = false;
+            type.UpdateAlways = true;
+            new SyncLink(type, Log, work, 0); // as the full sync makes it; must not throw
             var config = QuickSyncConfig(type);
             File.WriteAllText(Path.Combine(type.QuickSyncFolder, "1.txt"), "");
 

@@ -100,11 +100,11 @@ namespace brarenia.ObjectSync
             {
                 this.syncBase = new SyncDataBase(table.DocuvitaObjectName, this._workDirectory);
                 this._log.DebugFormat("Load oldSyncValues from {0}.", _workDirectory);
-            }
 
-            // UpdateAlways contains matching list
-            if (this._table.UpdateAlways)
-                this.syncBase.Data = null;
+                // UpdateAlways contains matching list
+                if (this._table.UpdateAlways)
+                    this.syncBase.Data = null;
+            }
         }
 
         /// <summary>
@@ -127,11 +127,11 @@ namespace brarenia.ObjectSync
             {
                 this.syncBase = new SyncDataBase(table.DocuvitaObjectName, this._workDirectory, tableCounter);
                 this._log.DebugFormat("Load oldSyncValues from {0}.", _workDirectory);
-            }
 
-            // UpdateAlways contains matching list
-            if (this._table.UpdateAlways)
-                this.syncBase.Data = null;
+                // UpdateAlways contains matching list
+                if (this._table.UpdateAlways)
+                    this.syncBase.Data = null;
+            }
         }
 
         /// <summary>
