@@ -79,9 +79,9 @@ namespace brarenia.fi.diamant
             var saveSessionMessages = new webServices.SessionService.Message[0];
             int diamantKey = 0;
 
-            diamantKey = lib.InvoiceInBook.CreateInvoice(sessionKey, out messages, bookingObject);
             try
             {
+                diamantKey = lib.InvoiceInBook.CreateInvoice(sessionKey, out messages, bookingObject);
                 // The service signals failure with a key of zero or less, and 0 is returned to the
                 // caller in that case.
                 if (diamantKey <= 0)
@@ -93,8 +93,11 @@ namespace brarenia.fi.diamant
             {
                 throw new System.Exception("Create invoice. " + exp);
             }
-            // Logout runs on both success and failure so the service session is released.
-            lib.UserSession.LogOut(sessionKey, out saveSessionMessages);
+            finally
+            {
+                // Logout runs on success, failure and error so the service session is released.
+                lib.UserSession.LogOut(sessionKey, out saveSessionMessages);
+            }
             return diamantKey;
         }
 
@@ -112,9 +115,9 @@ namespace brarenia.fi.diamant
             var saveSessionMessages = new webServices.SessionService.Message[0];
             bool success = false;
             // The service messages are only read when the delete reports failure.
-            success = lib.InvoiceInBook.DeleteInvoice(sessionKey, out messages, diamantKey);
             try
             {
+                success = lib.InvoiceInBook.DeleteInvoice(sessionKey, out messages, diamantKey);
                 if (!success)
                 {
                     lib.LogMessage.WriteMessages(messages, log, out logMessages);
@@ -124,7 +127,10 @@ namespace brarenia.fi.diamant
             {
                 throw new System.Exception("Delete invoice. " + exp);
             }
-            lib.UserSession.LogOut(sessionKey, out saveSessionMessages);
+            finally
+            {
+                lib.UserSession.LogOut(sessionKey, out saveSessionMessages);
+            }
             return success;
         }
 

@@ -49,24 +49,29 @@ namespace brarenia.fi.diamant
         {
             try
             {                
-                // The login result is not checked; a failed login leaves an empty session key for
-                // the tax code request.
-                Login();
+                // A failed login keeps its messages in LogMessages and sends no further request.
+                if (!Login())
+                    return;
                 var saveSessionMessages = new webServices.SessionService.Message[0];
                 var messages = new webServices.TaxCodeService.Message[0];
-                List<XdvObject> taxlist = lib.TaxValues.GetAllTaxCodes(sessionKey, out messages);
-                // A null or empty list writes no file, so an existing export at the destination
-                // stays unchanged.
-                if (taxlist == null || taxlist.Count == 0)
-                    lib.LogMessage.WriteMessages(messages, log, out logMessages);
-                else
+                try
                 {
-                    string content = WriteFileContent(taxlist);
-                    SaveFile(destination, content);
+                    List<XdvObject> taxlist = lib.TaxValues.GetAllTaxCodes(sessionKey, out messages);
+                    // A null or empty list writes no file, so an existing export at the destination
+                    // stays unchanged.
+                    if (taxlist == null || taxlist.Count == 0)
+                        lib.LogMessage.WriteMessages(messages, log, out logMessages);
+                    else
+                    {
+                        string content = WriteFileContent(taxlist);
+                        SaveFile(destination, content);
 
+                    }
                 }
-             
-                lib.UserSession.LogOut(sessionKey, out saveSessionMessages);
+                finally
+                {
+                    lib.UserSession.LogOut(sessionKey, out saveSessionMessages);
+                }
              
             }
             catch (Exception exp)
@@ -82,14 +87,14 @@ namespace brarenia.fi.diamant
         {
             try
             {
-                // Write errors are only logged; the caller gets no signal that the file was not
-                // written.
+                // Write errors are logged and kept in LogMessages.
                 File.WriteAllText(destination, content, Encoding.UTF8);
 
             }
             catch (Exception)
             {
                 log.Warn("Error on writing file for TaxKey");
+                logMessages = "Error on writing file for TaxKey";
             }
         }
 

@@ -21,6 +21,7 @@ namespace StandInServer
 
         readonly XElement data;
         readonly HashSet<string> sessions = new HashSet<string>();
+        public int OpenSessions => sessions.Count;
         readonly List<XElement> transactions = new List<XElement>();
         int lastKey = 1000;
         // The out parameters (in declaration order) and the messages of the call being answered.

@@ -98,7 +98,9 @@ namespace brarenia.Tests
         {
             var booking = new Booking(Config());
             booking.CreateNewInvoice(Bill("RE-3"));
+            int open = fixture.Server.Diamant.OpenSessions;
             Assert.True(booking.EndWorkflow(Bill("RE-3")), booking.LogMessages);
+            Assert.Equal(open, fixture.Server.Diamant.OpenSessions);
 
             var step = Stored(booking, Bill("RE-3")).WorkflowTab[0].WFStepTab.Single(s => s.ActivityAbbreviation == "PRLB");
             Assert.Equal(("bernd", 1, "gebucht"), (step.User, step.State, step.Comment));

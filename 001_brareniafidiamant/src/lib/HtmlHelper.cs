@@ -126,11 +126,13 @@ namespace brarenia.fi.diamant.lib
             string username = DiamantUsername;
             string password = UserPassword;
             // set the credentials if passed. 
-            // If empty, Default credentials are already sent with the handler
+            // If empty, the default credentials are sent with the handler
             if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
             {
                 handler.Credentials = new NetworkCredential(username, password);
             }
+            else
+                handler.UseDefaultCredentials = true;
             return client;
         }
     }
