@@ -37,6 +37,8 @@ namespace brarenia.ObjectSync
                     return ((Int32)value).ToString();
                 case FieldTypes.String:
                     return (String)value;
+                case FieldTypes.Boolean:
+                    return ((Boolean)value).ToString();
                 case FieldTypes.Currency:
                     return Convert.ToDouble(value.ToString()).ToString();
                 default:
