@@ -99,7 +99,7 @@ namespace Microsoft.Exchange.WebServices.Data
             return new FindFoldersResults
             {
                 TotalCount = (int)page.Attribute("total"),
-                Folders = page.Elements().Select(e => (Folder)new ContactsFolder(service, (string)e.Attribute("id"))).ToList(),
+                Folders = page.Elements().Select(e => e.Attribute("class") == null ? new ContactsFolder(service, (string)e.Attribute("id")) : new Folder(service, (string)e.Attribute("id"))).ToList(),
                 MoreAvailable = (bool)page.Attribute("more")
             };
         }

@@ -3,7 +3,7 @@
 // stubs/Microsoft.Exchange.WebServices/ExchangeService.cs: form posts op=Load|FindFolders|FindItems
 // with HTTP Basic credentials, answered in small XML. Folders are the <folder> elements (found
 // by id anywhere), items the other children of a folder. 401 on wrong credentials, 404 on an
-// unknown path, folder or op.
+// unknown path, folder or op, 403 on FindItems in a folder marked denied="true".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,9 +50,14 @@ namespace StandInServer
                         answer = new XElement("folder", folder.Attribute("id"), folder.Attribute("name"), new XAttribute("total", Items(folder).Count()));
                         break;
                     case "FindFolders":
-                        answer = Page("folders", form["traversal"] == "Deep" ? folder.Descendants("folder") : folder.Elements("folder"), form, f => new XElement("folder", f.Attribute("id")));
+                        answer = Page("folders", form["traversal"] == "Deep" ? folder.Descendants("folder") : folder.Elements("folder"), form, f => new XElement("folder", f.Attribute("id"), f.Attribute("class")));
                         break;
                     case "FindItems":
+                        if ((string)folder.Attribute("denied") == "true")
+                        {
+                            context.Response.StatusCode = 403;
+                            return;
+                        }
                         answer = Page("items", Items(folder), form, item => item);
                         break;
                 }

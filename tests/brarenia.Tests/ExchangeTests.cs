@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using brarenia.ObjectSync;
 using log4net;
@@ -79,6 +80,26 @@ namespace brarenia.Tests
         }
 
         [Fact]
+        public void AFolderThatFailsEndsOnlyItsOwnReading()
+        {
+            // Items of Privat may not be read; Notizen is no contacts folder.
+            var folders = new[] { new XElement("folder", new XAttribute("id", "Privat"), new XAttribute("name", "Privat"), new XAttribute("denied", "true")),
+                new XElement("folder", new XAttribute("id", "Notizen"), new XAttribute("name", "Notizen"), new XAttribute("class", "IPF.Note")) };
+            fixture.Server.Exchange.Mailbox.Element("folder").Add(folders);
+            try
+            {
+                var sync = Task.Run(() => Sync());
+                Assert.True(sync.Wait(TimeSpan.FromSeconds(30)), "the sync does not end");
+                Assert.Equal(7, sync.Result.Length);
+            }
+            finally
+            {
+                foreach (var folder in folders)
+                    folder.Remove();
+            }
+        }
+
+        [Fact]
         public void WrongPasswordFailsAndExportsNothing()
         {
             // SyncLink passes the error on; ObjectSync's loop over the object types logs it.
@@ -97,6 +118,8 @@ namespace brarenia.Tests
             Assert.Equal("anna.berg@brarenia.local", username);
             Assert.Equal("Se;cret1", password);
             Assert.False(trusted);
+            new Exchange().ExtractUserData("username:BRARENIA\\anna_berg-2;password:x", out server, out password, out username, out trusted);
+            Assert.Equal("BRARENIA\\anna_berg-2", username);
         }
 
         [Theory]

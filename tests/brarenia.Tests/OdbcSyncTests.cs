@@ -97,6 +97,35 @@ namespace brarenia.Tests
         }
 
         [Fact]
+        public void AChangeInTheFirstColumnOfAWideRowIsFound()
+        {
+            var type = Type();
+            type.SelectStatement = string.Format("SELECT name, id, {1} FROM {0}", table, string.Join(", ", Enumerable.Range(0, 64).Select(i => "city || '" + i + "' AS c" + i)));
+            Sync(type);
+            Sql(string.Format("UPDATE {0} SET name = ? WHERE id = ?", table), "Gamma", 2);
+            Assert.Equal(new[] { "0_" + table + "_2.dvimport" }, Sync(type));
+        }
+
+        [Fact]
+        public void ARecordWhoseFileFailsIsExportedOnTheNextRun()
+        {
+            var type = Type();
+            type.Fields[0].Fieldname = "Kunden Name";
+            Assert.Empty(Sync(type));
+            Assert.Equal(2, Sync(Type()).Length);
+        }
+
+        [Fact]
+        public void GetDataReturnsAReaderOverTheSelect()
+        {
+            using (var reader = new SyncLink(Type(), Log).GetData())
+            {
+                Assert.True(reader.Read());
+                Assert.Equal("Alpha", reader["name"]);
+            }
+        }
+
+        [Fact]
         public void UpdateAlwaysExportsAllRowsEveryRun()
         {
             var type = Type();

@@ -206,6 +206,8 @@ namespace brarenia.ObjectSync
                     catch (Exception ex)
                     {
                         log.ErrorFormat(ex.Message);
+                        // The rest of this folder is skipped; the next folder is read.
+                        moreItems = false;
                     }
                 } //while
                 // The offset and flag are reset so the next folder is read from its first page.
@@ -287,6 +289,8 @@ namespace brarenia.ObjectSync
                 catch (Exception ex)
                 {
                     log.Error(ex.Message);
+                    // The folders found so far are returned.
+                    moreItems = false;
                 }
 
             } //more items
@@ -508,7 +512,7 @@ namespace brarenia.ObjectSync
 
 
             //Username
-            string pattern_username = "username:[a-zA-Z0-9\\.@]*";
+            string pattern_username = "username:[a-zA-Z0-9\\.@_\\\\-]*";
             regex = new Regex(pattern_username, RegexOptions.IgnoreCase);
             matchCollection = regex.Matches(ConnectionString);
 

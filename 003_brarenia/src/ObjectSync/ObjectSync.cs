@@ -197,6 +197,7 @@ namespace brarenia.ObjectSync
                 return;
 
             timerCheckIntervall.Stop();
+            timerQuickSync.Stop();
             QuickSyncThread.Log = _Log;
             QuickSyncThread.SyncConfig = syncConfig;
             Thread depositThread = new System.Threading.Thread(new ThreadStart(QuickSyncThread.DoWork));
@@ -204,12 +205,13 @@ namespace brarenia.ObjectSync
 
             // Blocks the timer thread until the quick sync ends, so the regular timer stays
             // stopped for the whole quick sync.
-            while (depositThread.ThreadState == System.Threading.ThreadState.Running)
+            while (depositThread.IsAlive)
             {
                 System.Threading.Thread.Sleep(25);
             }
 
             timerCheckIntervall.Start();
+            timerQuickSync.Start();
         }
 
         /// <summary>
@@ -278,13 +280,13 @@ namespace brarenia.ObjectSync
                     else
                         _Log.InfoFormat("{0} is deactivated.", tab.DocuvitaObjectName);
 
-                    // Not reached when this type throws, so the types after it move down one
-                    // number and read other hash files.
                     tableCounter++;
                 }
                 catch (Exception ex)
                 {
                     _Log.ErrorFormat("Error on SyncData (ID:-101). {0}", ex.Message);
+                    // A type that throws keeps its number too, so the types after it keep theirs.
+                    tableCounter++;
                 }
             }
         }
@@ -299,8 +301,13 @@ namespace brarenia.ObjectSync
             {
                 timerCheckIntervall.Stop();
                 timerCheckIntervall.Dispose();
-                // Only the main timer is released here; the quick sync timer is left as it is.
                 timerCheckIntervall = null;
+            }
+            if (timerQuickSync != null)
+            {
+                timerQuickSync.Stop();
+                timerQuickSync.Dispose();
+                timerQuickSync = null;
             }
         }
 
@@ -407,9 +414,8 @@ namespace brarenia.ObjectSync
 
         public static System.Reflection.Assembly AssemblyResolverEventHandler(object sender, ResolveEventArgs args)
         {
-            // Example: "Foo, Version=..." gives "Foo.dll". A name without a comma would make the
-            // Substring call throw.
-            string dllname = args.Name.Substring(0, args.Name.IndexOf(",")) + ".dll";
+            // Example: "Foo, Version=..." gives "Foo.dll", and a plain "Foo" too.
+            string dllname = args.Name.Split(',')[0] + ".dll";
             // The first entry is the exe file path, not its folder.
             string[] folders = new string[] {
                 Assembly.GetExecutingAssembly().Location,

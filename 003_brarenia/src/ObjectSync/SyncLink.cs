@@ -166,8 +166,8 @@ namespace brarenia.ObjectSync
             // Initialize Result
              OdbcDataReader result = null;
 
-            // Open connection
-            using (var connection = new OdbcConnection(this._connectionString))
+            // Open connection; the returned reader closes it when it is closed
+            var connection = new OdbcConnection(this._connectionString);
             {
                 var command = new OdbcCommand(currentQuery, connection);
                 try
@@ -183,7 +183,7 @@ namespace brarenia.ObjectSync
                         return null;
                     }
 
-                    result = command.ExecuteReader();
+                    result = command.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
 
                     this._log.Info("Database sucessfully created.");
 
@@ -194,8 +194,8 @@ namespace brarenia.ObjectSync
                 }
                 finally
                 {
-                    // Close connection
-                    if (connection.State == System.Data.ConnectionState.Open)
+                    // Close connection unless the reader holds it
+                    if (result == null && connection.State == System.Data.ConnectionState.Open)
                     {
                         this._log.Debug("Close database connetion.");
                         connection.Close();
@@ -331,7 +331,7 @@ namespace brarenia.ObjectSync
                 foreach (var p in r.GetProperties())
                 {
                     if (!string.IsNullOrEmpty(p.FieldValueString))
-                        hash = (hash + p.FieldValueString.GetHashCode()) / 2;
+                        hash = hash * 31 + p.FieldValueString.GetHashCode();
                 }
                 var idField = r.GetPropertyValueS("UniqueId");
             
@@ -483,7 +483,7 @@ namespace brarenia.ObjectSync
                                     // compared with hashes saved in earlier runs, so it only
                                     // detects changes if GetHashCode gives the same number for the
                                     // same value from run to run.
-                                    hash = (hash + reader[i].GetHashCode()) / 2;
+                                    hash = hash * 31 + reader[i].GetHashCode();
                                 }
 
                                 var idField = GetIdField(reader);
@@ -642,7 +642,7 @@ namespace brarenia.ObjectSync
                             // from empty to empty never changes it. The averaging works as in the
                             // ODBC path.
                             if (!string.IsNullOrEmpty(p.FieldValueString))
-                                hash = (hash + p.FieldValueString.GetHashCode()) / 2;
+                                hash = hash * 31 + p.FieldValueString.GetHashCode();
                         }
 
                         // The key property is cast to string, so a non-string key throws. The
@@ -771,7 +771,7 @@ namespace brarenia.ObjectSync
                         foreach (var p in properies)
                         {
                             if (!string.IsNullOrEmpty(p.FieldValueString))
-                                hash = (hash + p.FieldValueString.GetHashCode()) / 2;
+                                hash = hash * 31 + p.FieldValueString.GetHashCode();
                         }
 
                         var idField = (string)creditor.GetPropertyValue(this._table.KeyField.FieldName);
@@ -882,7 +882,7 @@ namespace brarenia.ObjectSync
                                 var hash = 0;
                                 for (var i = 0; i < reader.FieldCount; i++)
                                 {
-                                    hash = (hash + reader[i].GetHashCode()) / 2;
+                                    hash = hash * 31 + reader[i].GetHashCode();
                                 }
 
                                 var idField = GetIdField(reader);
@@ -929,7 +929,7 @@ namespace brarenia.ObjectSync
                         }
                         else
                         {
-                            this._log.WarnFormat("No rows found. Statement: {0}", query);
+                            this._log.WarnFormat("No rows found. Statement: {0}", currentQuery);
                         }
 
                         this._log.InfoFormat("Reading table {0} finished.", this._table.DocuvitaObjectName);
@@ -1016,6 +1016,8 @@ namespace brarenia.ObjectSync
                     this._log.DebugFormat("Error on autoprofiler import file at Keyvalue {0}.", updateValues.Key);
                     // A failed record is logged and the loop goes on with the next key.
                     this._log.ErrorFormat("{0}.{1}", e, e.InnerException);
+                    // Its hash is not stored, so the record is exported again on the next run.
+                    continue;
                 }
 
                 // Stored hashes are updated only for per-record file modes. In text mode the
