@@ -6,8 +6,8 @@
 //   op=FindFolders&folder=<id>&offset=<n>&size=<n>&traversal=Deep|Shallow
 //                                                         -> <folders total=".." more="true|false"><folder id=".." [class=".."]/>..</folders>
 //   op=FindItems&folder=<id>&offset=<n>&size=<n>          -> <items total=".." more=".."><contact id=".." DisplayName=".." ../><group id=".."/>..</items>
-// A folder with a class is not a contacts folder. A contact's attributes carry its properties; those named after an EmailAddressKey or a
-// PhoneNumberKey fill EmailAddresses and PhoneNumbers. An answer other than 200 (401 on bad
+// A folder with a class is not a contacts folder. A contact's attributes carry its properties;
+// those named after an EmailAddressKey or a PhoneNumberKey fill EmailAddresses and PhoneNumbers. An answer other than 200 (401 on bad
 // credentials) throws. stubs/StandInServer/ExchangeHandler.cs serves it.
 using System;
 using System.IO;

@@ -476,10 +476,9 @@ namespace brarenia.ObjectSync
                                 var hash = 0;
                                 for (var i = 0; i < reader.FieldCount; i++)
                                 {
-                                    // Running average of the column hashes. Each step halves the
-                                    // sum with integer division, so later columns weigh more than
-                                    // earlier ones. For example, starting at 0 with column hashes
-                                    // 10 and 20 gives 5, then (5+20)/2 = 12. The result is
+                                    // Each step multiplies by 31 and adds the column hash, so
+                                    // every column counts. For example, starting at 0 with column
+                                    // hashes 10 and 20 gives 10, then 10*31+20 = 330. The result is
                                     // compared with hashes saved in earlier runs, so it only
                                     // detects changes if GetHashCode gives the same number for the
                                     // same value from run to run.
@@ -639,7 +638,7 @@ namespace brarenia.ObjectSync
                         foreach (var p in properies)
                         {
                             // Empty property values are left out of the hash, so a value going
-                            // from empty to empty never changes it. The averaging works as in the
+                            // from empty to empty never changes it. The combining works as in the
                             // ODBC path.
                             if (!string.IsNullOrEmpty(p.FieldValueString))
                                 hash = hash * 31 + p.FieldValueString.GetHashCode();
