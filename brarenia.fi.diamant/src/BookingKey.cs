@@ -63,8 +63,7 @@ namespace brarenia.fi.diamant
                         lib.LogMessage.WriteMessages(messages, log, out logMessages);
                     else
                     {
-                        string content = WriteFileContent(taxlist);
-                        SaveFile(destination, content);
+                        SaveFile(destination, BuildFileContent(taxlist));
 
                     }
                 }
@@ -103,7 +102,7 @@ namespace brarenia.fi.diamant
         /// One line per tax code, sorted by its Key property, with each property value separated by
         /// two spaces and lines joined by CRLF.
         /// </summary>
-        private string WriteFileContent(List<XdvObject> taxlist)
+        private string BuildFileContent(List<XdvObject> taxlist)
         {
             string result = "";
             // Sorting uses the raw property value, so ordering follows that value's own

@@ -38,13 +38,13 @@ namespace brarenia.fi.diamant.lib
 
             foreach (DiamantCustomer cus in cusArray)
             {
-                DiamantAddress add = new DiamantAddress();
+                DiamantAddress address = new DiamantAddress();
                 if (loadAddress && cus.InfoAddressNo != 0)
                 {
-                    AddressMessage[] message1;
-                    add = Address.GetSingleAddress(sessionKey, cus.InfoAddressNo, out message1, true);
+                    AddressMessage[] addressMessages;
+                    address = Address.GetSingleAddress(sessionKey, cus.InfoAddressNo, out addressMessages, true);
                 }
-                result.Add(Vendor.ConvertToXdvObject(cus, add));
+                result.Add(Vendor.ConvertToXdvObject(cus, address));
             }
             return result;
         }

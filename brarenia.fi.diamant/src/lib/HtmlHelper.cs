@@ -63,9 +63,6 @@ namespace brarenia.fi.diamant.lib
             // set.
             string newUrlRoot = ServerUriBase != null && !aWebService.Url.Contains("SessionService.asmx") ? ServerUriBase : UrlRoot;
 
-            string Username = DiamantUsername;
-            string Password = UserPassword;
-
             string url = aWebService.Url;
 
             //findet bei "http://server.example/ws/BAPIServices/SessionService.asmx" die Position
@@ -73,9 +70,9 @@ namespace brarenia.fi.diamant.lib
             int index = url.ToUpper().IndexOf("/WS", 0);
             // Explicit credentials are used only when both user and password are non-empty;
             // otherwise the process identity is sent.
-            if (!string.IsNullOrEmpty(Username) && !string.IsNullOrEmpty(Password))
+            if (!string.IsNullOrEmpty(DiamantUsername) && !string.IsNullOrEmpty(UserPassword))
             {
-                aWebService.Credentials = new NetworkCredential(Username, Password);
+                aWebService.Credentials = new NetworkCredential(DiamantUsername, UserPassword);
             }
             else
             {
@@ -98,9 +95,7 @@ namespace brarenia.fi.diamant.lib
             //(auch mit Unterordnern wie "/ws/BAPIServices/financialservices/SessionService.asmx")
             string urlPart = url.Substring(index);
 
-            String newURL = newUrlRoot + urlPart;
-
-            aWebService.Url = newURL;
+            aWebService.Url = newUrlRoot + urlPart;
 
             return aWebService;
         }
@@ -111,8 +106,6 @@ namespace brarenia.fi.diamant.lib
         /// </summary>
         internal static HttpClient GetAuthenticatedClient(string sessionID)
         {
-            string session = sessionID;
-
             HttpClientHandler handler = new HttpClientHandler() { PreAuthenticate = true };
 
             // get the server url
@@ -122,14 +115,12 @@ namespace brarenia.fi.diamant.lib
             HttpClient client = new HttpClient(handler) { BaseAddress = serverUri };
 
             // set the session request header
-            client.DefaultRequestHeaders.Add("X-DiamantSessionId", session);
-            string username = DiamantUsername;
-            string password = UserPassword;
+            client.DefaultRequestHeaders.Add("X-DiamantSessionId", sessionID);
             // set the credentials if passed. 
             // If empty, the default credentials are sent with the handler
-            if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
+            if (!string.IsNullOrEmpty(DiamantUsername) && !string.IsNullOrEmpty(UserPassword))
             {
-                handler.Credentials = new NetworkCredential(username, password);
+                handler.Credentials = new NetworkCredential(DiamantUsername, UserPassword);
             }
             else
                 handler.UseDefaultCredentials = true;

@@ -62,15 +62,15 @@ namespace brarenia.fi.diamant.lib
                 // The specified flag is set for TransNumberIntern although only TransNumber is
                 // assigned here.
                 transaction.TransNumberInternSpecified = true;
-                string vorgang = bookingValues.GetPropertyValue("PostingPeriod").ToString();
+                string postingPeriod = bookingValues.GetPropertyValue("PostingPeriod").ToString();
 
                 // With no posting period given it is built as month.year from the delivery date
                 // without zero padding, e.g. a delivery on 3 March 2024 gives "3.2024".
-                if (string.IsNullOrEmpty(vorgang))
+                if (string.IsNullOrEmpty(postingPeriod))
                     transaction.PostingPeriod = string.Format("{0}.{1}", Convert.ToDateTime(bookingValues.GetPropertyValue("DeliveryDate")).Month
                     , Convert.ToDateTime(bookingValues.GetPropertyValue("DeliveryDate")).Year);
                 else
-                    transaction.PostingPeriod = vorgang;
+                    transaction.PostingPeriod = postingPeriod;
 
                 // Any parse failure in this block, not only of dates, is reported with the
                 // date-format message.
@@ -90,7 +90,7 @@ namespace brarenia.fi.diamant.lib
                 accountAssi = new AccountAssignment();
                 // The first assignment carries the gross amount as credit; for a credit note it
                 // also carries the same amount as debit.
-                accountAssi.AccountNo = Convert.ToString(bookingValues.GetPropertyValueS("Account1"));
+                accountAssi.AccountNo = bookingValues.GetPropertyValueS("Account1");
                 accountAssi.Credit = Convert.ToDecimal(bookingValues.GetPropertyValue("GrossAmount").ToString());
                 accountAssi.CreditSpecified = true;
                 // A credit note is recognised by comparing the chosen type with the configured
@@ -107,7 +107,7 @@ namespace brarenia.fi.diamant.lib
                 accountAssi2 = new AccountAssignment();
                 // The second assignment mirrors the first: gross amount as debit, plus credit for
                 // a credit note.
-                accountAssi2.AccountNo = Convert.ToString(bookingValues.GetPropertyValueS("Account2"));
+                accountAssi2.AccountNo = bookingValues.GetPropertyValueS("Account2");
                 accountAssi2.Debit = Convert.ToDecimal(bookingValues.GetPropertyValue("GrossAmount").ToString());
                 accountAssi2.DebitSpecified = true;
                 if (transaction.TransactionType == bookingValues.GetPropertyValue("Beleggutschrift").ToString())
@@ -147,23 +147,23 @@ namespace brarenia.fi.diamant.lib
                 throw new Exception("Fehler bei den Konten." + ex.Message);
             }
 
-            string a = "";
+            string taxCodeText = "";
             try
             {
                 // Only the part before the first space of the booking key is used as the tax code,
                 // e.g. "19 Vorsteuer" gives 19.
-                a = bookingValues.GetPropertyValue("BookingKey").ToString().Split(' ').First();
+                taxCodeText = bookingValues.GetPropertyValue("BookingKey").ToString().Split(' ').First();
             }
             catch (Exception)
             {
             }
-            int b = 0;
+            int taxCode = 0;
             // A non-numeric or zero tax code leaves the tax code unset on the second assignment.
-            if(int.TryParse(a, out b))
+            if(int.TryParse(taxCodeText, out taxCode))
             {
-                if (b != 0)
+                if (taxCode != 0)
                 {
-                    accountAssi2.TaxCode = b;
+                    accountAssi2.TaxCode = taxCode;
                     accountAssi2.TaxCodeSpecified = true;
                 }
             }
@@ -231,7 +231,7 @@ namespace brarenia.fi.diamant.lib
                     WorkflowStep stepToSet = workflowTab.First(p => p.ActivityAbbreviation == "PREB");
                     // The first step is closed as done by FirstUser now; the last step goes to
                     // LastUser in the next state, due in five days.
-                    stepToSet.User = Convert.ToString(bookingValues.GetPropertyValueS("FirstUser"));
+                    stepToSet.User = bookingValues.GetPropertyValueS("FirstUser");
                     stepToSet.Date = DateTime.Now;
                     stepToSet.DateSpecified = true;
                     stepToSet.State = 1;
@@ -239,7 +239,7 @@ namespace brarenia.fi.diamant.lib
 
                     // Nachgang
                     WorkflowStep stepToForward = workflowTab.First(p => p.ActivityAbbreviation == "PRLB");
-                    stepToForward.User = Convert.ToString(bookingValues.GetPropertyValueS("LastUser"));
+                    stepToForward.User = bookingValues.GetPropertyValueS("LastUser");
                     stepToForward.State = 2;
                     stepToForward.StateSpecified = true;
                     stepToForward.Date = DateTime.Now.AddDays(5);
@@ -488,7 +488,7 @@ namespace brarenia.fi.diamant.lib
 
                 //Letzten Workflowschritt anpassen
                 WorkflowStep stepToForward = workflowTab.First(p => p.ActivityAbbreviation == "PRLB");
-                stepToForward.User = Convert.ToString(bookingValues.GetPropertyValueS("LastUser"));
+                stepToForward.User = bookingValues.GetPropertyValueS("LastUser");
                 stepToForward.Date = DateTime.Now;
                 stepToForward.DateSpecified = true;
                 stepToForward.Comment = Convert.ToString(bookingValues.GetPropertyValue("BookingCommit"));

@@ -49,18 +49,18 @@ namespace brarenia.fi.diamant.lib
             foreach (DiamantVendor ven in venArray)
             {
                 // get the addresses one by one
-                DiamantAddress add = new DiamantAddress();
+                DiamantAddress address = new DiamantAddress();
                 // Vendors without an info address, or calls with loadAddress false, get an empty
                 // address so the mapping still finds all fields.
                 if (loadAddress && ven.InfoAddressNo != 0)
                 {
-                    AddressMessage[] message1;
+                    AddressMessage[] addressMessages;
                     // Each address is a separate service call, so loading addresses costs one
                     // extra round trip per vendor.
-                    add = Address.GetSingleAddress(sessionKey, ven.InfoAddressNo, out message1, true);
+                    address = Address.GetSingleAddress(sessionKey, ven.InfoAddressNo, out addressMessages, true);
                 }
 
-                result.Add(ConvertToXdvObject(ven, add));
+                result.Add(ConvertToXdvObject(ven, address));
             }
             return result;
         }
@@ -111,44 +111,44 @@ namespace brarenia.fi.diamant.lib
         /// <summary>
         /// Converts Diamant vendor and adress data to xdvobject
         /// </summary>
-        /// <param name="ven"></param>
-        /// <param name="add"></param>
+        /// <param name="account"></param>
+        /// <param name="address"></param>
         /// <returns></returns>
-        internal static XdvObject ConvertToXdvObject(PersAccount ven, DiamantAddress add)
+        internal static XdvObject ConvertToXdvObject(PersAccount account, DiamantAddress address)
         {
             // Field names follow the document side: AccountNo becomes both CustomerID and
             // Account1, the ledger account becomes Account2, VATIdentNo becomes TaxNumber and
             // TaxNumber becomes TaxId.
             XdvObject xdvObject = new XdvObject();
-            xdvObject.SetPropertyValue("Key", ven.Key);
-            xdvObject.SetPropertyValue("CustomerID", ven.AccountNo);
-            xdvObject.SetPropertyValue("TaxNumber", ven.VATIdentNo);
-            xdvObject.SetPropertyValue("TaxId", ven.TaxNumber);
-            xdvObject.SetPropertyValue("PaymentTerms", ven.PaymentCondition);
-            xdvObject.SetPropertyValue("Account2", ven.GeneralLedgerAcc);
-            xdvObject.SetPropertyValue("Account1", ven.AccountNo);
+            xdvObject.SetPropertyValue("Key", account.Key);
+            xdvObject.SetPropertyValue("CustomerID", account.AccountNo);
+            xdvObject.SetPropertyValue("TaxNumber", account.VATIdentNo);
+            xdvObject.SetPropertyValue("TaxId", account.TaxNumber);
+            xdvObject.SetPropertyValue("PaymentTerms", account.PaymentCondition);
+            xdvObject.SetPropertyValue("Account2", account.GeneralLedgerAcc);
+            xdvObject.SetPropertyValue("Account1", account.AccountNo);
 
-            xdvObject.SetPropertyValue("Iban1", ven.IBANNumber);
-            xdvObject.SetPropertyValue("Bic1", ven.BankSwift);
+            xdvObject.SetPropertyValue("Iban1", account.IBANNumber);
+            xdvObject.SetPropertyValue("Bic1", account.BankSwift);
 
-            xdvObject.SetPropertyValue("Telephone", add.Telephone);
-            xdvObject.SetPropertyValue("Telefax", add.Fax);
-            xdvObject.SetPropertyValue("EMail", add.EMail);
-            xdvObject.SetPropertyValue("Website", add.Homepage);
-            xdvObject.SetPropertyValue("CustomerName", add.Name1);
-            xdvObject.SetPropertyValue("Address1", add.Street);
-            xdvObject.SetPropertyValue("Address2", add.POBox);
+            xdvObject.SetPropertyValue("Telephone", address.Telephone);
+            xdvObject.SetPropertyValue("Telefax", address.Fax);
+            xdvObject.SetPropertyValue("EMail", address.EMail);
+            xdvObject.SetPropertyValue("Website", address.Homepage);
+            xdvObject.SetPropertyValue("CustomerName", address.Name1);
+            xdvObject.SetPropertyValue("Address1", address.Street);
+            xdvObject.SetPropertyValue("Address2", address.POBox);
 
-            xdvObject.SetPropertyValue("Country", add.CountryByNorm);
-            xdvObject.SetPropertyValue("Postcode", add.Postcode);
-            xdvObject.SetPropertyValue("City", add.Town);
+            xdvObject.SetPropertyValue("Country", address.CountryByNorm);
+            xdvObject.SetPropertyValue("Postcode", address.Postcode);
+            xdvObject.SetPropertyValue("City", address.Town);
 
-            xdvObject.SetPropertyValue("FirstName", add.FirstName);
-            xdvObject.SetPropertyValue("Name1", add.Name1);
-            xdvObject.SetPropertyValue("Name2", add.Name2);
-            xdvObject.SetPropertyValue("Name3", add.Name3);
-            xdvObject.SetPropertyValue("ChangeDateAddress", add.ChangeDate);
-            xdvObject.SetPropertyValue("ChangeDateCreditor", ven.ChangeDate);
+            xdvObject.SetPropertyValue("FirstName", address.FirstName);
+            xdvObject.SetPropertyValue("Name1", address.Name1);
+            xdvObject.SetPropertyValue("Name2", address.Name2);
+            xdvObject.SetPropertyValue("Name3", address.Name3);
+            xdvObject.SetPropertyValue("ChangeDateAddress", address.ChangeDate);
+            xdvObject.SetPropertyValue("ChangeDateCreditor", account.ChangeDate);
 
             // The remaining properties are added empty so every vendor object has the same
             // property set.
