@@ -295,7 +295,7 @@ namespace brarenia.ObjectSync
 
             } //more items
 
-            return (contactsFolders);
+            return contactsFolders;
             #endregion Folder
         }
 
@@ -306,7 +306,7 @@ namespace brarenia.ObjectSync
         {
             if (item is Contact)
             {
-                return PrintContactHelper(item);
+                return CreateContactObject(item);
             }
             else
                 return null;
@@ -315,7 +315,7 @@ namespace brarenia.ObjectSync
         /// <summary>
         /// Get detail for each contact
         /// </summary>
-        protected internal XdvObject PrintContactHelper(Item item)
+        protected internal XdvObject CreateContactObject(Item item)
         {
             // Every key is set, using "" when the value is missing, so all objects carry the same
             // properties. UniqueId is set outside the try so it is present even if a later read

@@ -75,7 +75,6 @@ namespace brarenia.ObjectSync
             configFilePath = rootPath + "\\config\\brarenia.ObjectSync.config";
 
             syncConfig = new Config();
-            var toString = syncConfig.ToString();
 
             if (System.IO.File.Exists(configFilePath))
                 syncConfig = Config.LoadFromFile(configFilePath);
@@ -95,7 +94,7 @@ namespace brarenia.ObjectSync
             }
             catch (System.Exception ex)
             {
-                _Log.Error((ex));
+                _Log.Error(ex);
                 return;
             }
 
@@ -200,12 +199,12 @@ namespace brarenia.ObjectSync
             timerQuickSync.Stop();
             QuickSyncThread.Log = _Log;
             QuickSyncThread.SyncConfig = syncConfig;
-            Thread depositThread = new System.Threading.Thread(new ThreadStart(QuickSyncThread.DoWork));
-            depositThread.Start();
+            Thread quickSyncThread = new System.Threading.Thread(new ThreadStart(QuickSyncThread.DoWork));
+            quickSyncThread.Start();
 
             // Blocks the timer thread until the quick sync ends, so the regular timer stays
             // stopped for the whole quick sync.
-            while (depositThread.IsAlive)
+            while (quickSyncThread.IsAlive)
             {
                 System.Threading.Thread.Sleep(25);
             }
@@ -269,12 +268,12 @@ namespace brarenia.ObjectSync
                 {
                     // The counter rises for inactive types too, so each type keeps the same
                     // position and hash file across runs.
-                    SyncLink sObject = new SyncLink(tab,_Log , syncConfig.WorkDirectory , tableCounter);
+                    SyncLink syncLink = new SyncLink(tab,_Log , syncConfig.WorkDirectory , tableCounter);
 
                     if (tab.IsActive == true)
                     {
                         _Log.InfoFormat("Start working on table {0} with number {1}.", tab.DocuvitaObjectName, tableCounter);
-                        sObject.DoWork(workLimit, tableCounter);
+                        syncLink.DoWork(workLimit, tableCounter);
                         _Log.InfoFormat("Table {0} finished.", tab.DocuvitaObjectName);
                     }
                     else

@@ -26,7 +26,7 @@ namespace brarenia.ObjectSync
                 try
                 {
                     // A SyncLink is created for every type, including inactive ones.
-                    SyncLink SynQuickLink = new SyncLink(type, log,syncConfig.WorkDirectory);
+                    SyncLink quickSyncLink = new SyncLink(type, log,syncConfig.WorkDirectory);
 
                     if (type.IsActive == true)
                     {
@@ -38,11 +38,11 @@ namespace brarenia.ObjectSync
                             // A file is deleted only after its search returns. If a search throws,
                             // that file and the rest for this type remain, and the next type still
                             // runs.
-                            string[] QuickFilesSync = Directory.GetFiles(type.QuickSyncFolder);
+                            string[] quickSyncFiles = Directory.GetFiles(type.QuickSyncFolder);
 
-                            foreach (string file in QuickFilesSync)
+                            foreach (string file in quickSyncFiles)
                             {
-                                SynQuickLink.DoQuickSearch(Path.GetFileNameWithoutExtension(file));
+                                quickSyncLink.DoQuickSearch(Path.GetFileNameWithoutExtension(file));
                                 
                                 File.Delete(file);
                             } // foreach

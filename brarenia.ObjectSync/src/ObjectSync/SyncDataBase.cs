@@ -72,13 +72,13 @@ namespace brarenia.ObjectSync
         /// </summary>
         private void LoadData(String filename)
         {
-            String _rawData = String.Empty;
+            String rawData = String.Empty;
             if (System.IO.File.Exists(filename))
-                _rawData = System.IO.File.ReadAllText(filename);
+                rawData = System.IO.File.ReadAllText(filename);
 
             try
             {
-                Data = (ServiceStack.Text.JsonSerializer.DeserializeFromString<List<ShadowValues>>(_rawData));
+                Data = ServiceStack.Text.JsonSerializer.DeserializeFromString<List<ShadowValues>>(rawData);
             }
             catch (Exception ex)
             {

@@ -321,9 +321,9 @@ namespace brarenia.ObjectSync
 
             Exchange.log = this._log;
 
-            var ex = new Exchange(this._table.ConnectionString);
-            ex.LogOn();
-            var results = ex.FindAllContactsAndContactGroups();
+            var exchange = new Exchange(this._table.ConnectionString);
+            exchange.LogOn();
+            var results = exchange.FindAllContactsAndContactGroups();
 
             foreach (var r in results)
             {
@@ -435,7 +435,7 @@ namespace brarenia.ObjectSync
                 // Appends a WHERE clause with a positional ODBC "?" marker to the configured
                 // select. So the configured statement must end where a WHERE clause may follow,
                 // e.g. "SELECT * FROM t" becomes "SELECT * FROM t where Id = ?".
-                string qQuery = string.Format("{0} where {1} = ?", this._selectQuery, this._table.KeyField.FieldName);
+                string quickSearchQuery = string.Format("{0} where {1} = ?", this._selectQuery, this._table.KeyField.FieldName);
 
                 // For a number key field, the key is sent as a decimal when it parses with the
                 // invariant culture ("1234.5" → 1234.5m). Otherwise it is sent as the raw string.
@@ -449,7 +449,7 @@ namespace brarenia.ObjectSync
 
                 using (var connection = new OdbcConnection(_connectionString))
                 {
-                    var command = new OdbcCommand(qQuery, connection);
+                    var command = new OdbcCommand(quickSearchQuery, connection);
                     // ODBC binds parameters by position, so the name "key" only labels the single
                     // "?" marker.
                     command.Parameters.AddWithValue("key", keyParameter);
@@ -520,7 +520,7 @@ namespace brarenia.ObjectSync
                         }
                         else
                         {
-                            _log.WarnFormat("No rows found. Statement: {0}", qQuery);
+                            _log.WarnFormat("No rows found. Statement: {0}", quickSearchQuery);
                         }
 
                         reader.Close();
@@ -631,11 +631,11 @@ namespace brarenia.ObjectSync
                 }
                 else
                 {
-                    foreach (var creditor in returnedLines)
+                    foreach (var record in returnedLines)
                     {
                         var hash = 0;
-                        var properies = creditor.GetProperties();
-                        foreach (var p in properies)
+                        var properties = record.GetProperties();
+                        foreach (var p in properties)
                         {
                             // Empty property values are left out of the hash, so a value going
                             // from empty to empty never changes it. The combining works as in the
@@ -646,13 +646,13 @@ namespace brarenia.ObjectSync
 
                         // The key property is cast to string, so a non-string key throws. The
                         // outer catch then logs a warning and ends the whole loop.
-                        var idField = (string)creditor.GetPropertyValue(this._table.KeyField.FieldName);
+                        var idField = (string)record.GetPropertyValue(this._table.KeyField.FieldName);
 
                         if (this.syncBase.Data == null)
                             this.syncBase.Data = new List<ShadowValues>();
 
                         if (this.syncBase.Data.Where(x => x.ForeignKey == idField).FirstOrDefault() == null || this._table.UpdateAlways)
-                            AddToUpdateTable(creditor, idField, hash);
+                            AddToUpdateTable(record, idField, hash);
                         else
                         {
                             // Check change
@@ -660,7 +660,7 @@ namespace brarenia.ObjectSync
                             var hashValue = this.syncBase.Data.Where(x => x.ForeignKey == idField).FirstOrDefault().HashValue;
                             if (hash != hashValue)
                             {
-                                AddToUpdateTable(creditor, idField, hash);
+                                AddToUpdateTable(record, idField, hash);
                                 amountUpdate++;
                             }
                         }
@@ -766,8 +766,8 @@ namespace brarenia.ObjectSync
                     foreach (var creditor in returnedCreditors)
                     {
                         var hash = 0;
-                        var properies = creditor.GetProperties();
-                        foreach (var p in properies)
+                        var properties = creditor.GetProperties();
+                        foreach (var p in properties)
                         {
                             if (!string.IsNullOrEmpty(p.FieldValueString))
                                 hash = hash * 31 + p.FieldValueString.GetHashCode();
@@ -977,10 +977,10 @@ namespace brarenia.ObjectSync
         /// <summary>
         /// The write export data from the database.
         /// </summary>
-        /// <param name="_workDirectory">
-        /// The wort Directory.
+        /// <param name="outputPath">
+        /// The output path.
         /// </param>
-        private void WriteExportData(string _workDirectory)
+        private void WriteExportData(string outputPath)
         {
             this._log.InfoFormat("Start writing export file(s).");
 
@@ -1002,10 +1002,10 @@ namespace brarenia.ObjectSync
 
                     // Create content
                     if (this._table.ExportFile == ExportMode.dvimport)
-                        this.WriteDvImportFile(updateValues.Value, _workDirectory, filename);
+                        this.WriteDvImportFile(updateValues.Value, outputPath, filename);
 
                     if (this._table.ExportFile == ExportMode.xml)
-                        this.WriteXmlFile(updateValues.Value, _workDirectory, filename);
+                        this.WriteXmlFile(updateValues.Value, outputPath, filename);
 
                     if (this._table.ExportFile == ExportMode.txt)
                         plainFileContent.AppendLine(this.CreateLine(updateValues.Value));
@@ -1025,7 +1025,7 @@ namespace brarenia.ObjectSync
                     this.UpdateSyncBase(updateValues.Value, updateValues.Key);
                 else
                 {
-                    var exportfile = string.Format("{0}\\{1}.txt", _workDirectory, this._table.DocuvitaObjectName);
+                    var exportfile = string.Format("{0}\\{1}.txt", outputPath, this._table.DocuvitaObjectName);
                     File.WriteAllText(exportfile, plainFileContent.ToString());
                 }
             }
@@ -1034,7 +1034,7 @@ namespace brarenia.ObjectSync
             // replaces any file from an earlier run.
             if (this._table.ExportFile == ExportMode.txt)
             {
-                var exportfile = string.Format("{0}\\{1}.txt", _workDirectory, this._table.DocuvitaObjectName);
+                var exportfile = string.Format("{0}\\{1}.txt", outputPath, this._table.DocuvitaObjectName);
                 File.WriteAllText(exportfile, plainFileContent.ToString());
             }
 
@@ -1059,8 +1059,8 @@ namespace brarenia.ObjectSync
             var declaration = xmlDoc.CreateXmlDeclaration("1.0", "utf-8", "");
             XmlNode root;
             XmlNode data;
-            XmlNode d;
-            XmlAttribute a = null;
+            XmlNode objectNode;
+            XmlAttribute firstAttribute = null;
 
             root = xmlDoc.CreateElement("import");
             xmlDoc.AppendChild(root);
@@ -1069,44 +1069,42 @@ namespace brarenia.ObjectSync
             data = xmlDoc.CreateElement("data");
             root.AppendChild(data);
 
-            d = xmlDoc.CreateElement("object");
+            objectNode = xmlDoc.CreateElement("object");
             foreach (var kvp in dataWrite)
             {
                 if (kvp.Key != "NewHash")
                 {
-                    // a marks whether any attribute has been added yet. It decides below whether
-                    // the Type attribute is written or a warning is logged.
-                    if (a != null)
+                    // firstAttribute marks whether any attribute has been added yet. It decides below
+                    // whether the Type attribute is written or a warning is logged.
+                    if (firstAttribute != null)
                     {
-                        XmlAttribute b = null;
                         // Target field names become attribute names, so they must be valid XML
                         // names or CreateAttribute throws.
-                        b = xmlDoc.CreateAttribute(kvp.Key);
-                        b.InnerText = kvp.Value;
-                        d.Attributes.Append(b);
+                        var attribute = xmlDoc.CreateAttribute(kvp.Key);
+                        attribute.InnerText = kvp.Value;
+                        objectNode.Attributes.Append(attribute);
                     }
                     else
                     {
-                        a = xmlDoc.CreateAttribute(kvp.Key);
-                        a.InnerText = kvp.Value;
-                        d.Attributes.Append(a);
+                        firstAttribute = xmlDoc.CreateAttribute(kvp.Key);
+                        firstAttribute.InnerText = kvp.Value;
+                        objectNode.Attributes.Append(firstAttribute);
                     }
                 }
             }
             
-            if (a != null)
+            if (firstAttribute != null)
             {
-                XmlAttribute b = null;
-                b = xmlDoc.CreateAttribute("Type");
-                b.InnerText = this._table.DocuvitaObjectName;
-                d.Attributes.Append(b);
+                var attribute = xmlDoc.CreateAttribute("Type");
+                attribute.InnerText = this._table.DocuvitaObjectName;
+                objectNode.Attributes.Append(attribute);
             }
             else
             {
                 this._log.WarnFormat("No values for dvimport file found.");
             }
 
-            data.AppendChild(d);
+            data.AppendChild(objectNode);
 
             // Without an output path, files go to "\\Autoprofiler" on the current drive. The
             // directory is created if needed.
@@ -1138,18 +1136,18 @@ namespace brarenia.ObjectSync
         /// </returns>
         private string CreateLine(Dictionary<string, string> dataWrite)
         {
-            var value = "";
-            foreach (var d in dataWrite.Keys)
+            var line = "";
+            foreach (var key in dataWrite.Keys)
             {
-                if (d == "NewHash")
+                if (key == "NewHash")
                     continue;
-                if (string.IsNullOrEmpty(value))
-                    value = dataWrite[d];
+                if (string.IsNullOrEmpty(line))
+                    line = dataWrite[key];
                 else
-                    value = value + "\t" + dataWrite[d];
+                    line = line + "\t" + dataWrite[key];
             }
 
-            return value;
+            return line;
         }
 
         /// <summary>
@@ -1197,9 +1195,9 @@ namespace brarenia.ObjectSync
                 Directory.CreateDirectory(path);
             }
 
-            var dvimportFile = string.Format("{0}\\{1}.xml", path, filename);
-            this._log.DebugFormat("Save xml file {0}.", dvimportFile);
-            xmlDoc.Save(dvimportFile);
+            var xmlFile = string.Format("{0}\\{1}.xml", path, filename);
+            this._log.DebugFormat("Save xml file {0}.", xmlFile);
+            xmlDoc.Save(xmlFile);
         }
 
         /// <summary>
@@ -1214,8 +1212,7 @@ namespace brarenia.ObjectSync
         private string GetIdField(OdbcDataReader reader)
         {
             // A DBNull key becomes an empty string, so all such rows share one key.
-            object value = reader[this._table.KeyField.FieldName];
-            return value.ToString();
+            return reader[this._table.KeyField.FieldName].ToString();
         }
 
         /// <summary>
@@ -1234,7 +1231,7 @@ namespace brarenia.ObjectSync
         {
             try
             {
-                var fieldValue = string.Empty;
+                var columnName = string.Empty;
                 var update = new Dictionary<string, string>();
 
                 // Create content
@@ -1247,35 +1244,32 @@ namespace brarenia.ObjectSync
                         // arguments of Format. For example, Display "Street, City" with Format
                         // "{0}, {1}" gives "Main St, Town".
                         var fields = field.Display.Split(',');
-                        var igall = new string[fields.Length];
+                        var columnValues = new string[fields.Length];
                         var i = 0;
                         foreach (var f in fields)
                         {
-                            fieldValue = f;
-                            if (fieldValue.StartsWith(" ") && fieldValue.EndsWith(" "))
+                            columnName = f;
+                            if (columnName.StartsWith(" ") && columnName.EndsWith(" "))
                             {
-                                fieldValue = fieldValue.TrimStart(' ');
-                                fieldValue = fieldValue.TrimEnd(' ');
+                                columnName = columnName.TrimStart(' ');
+                                columnName = columnName.TrimEnd(' ');
                             }
 
-                            if (fieldValue.StartsWith(" "))
-                                fieldValue = fieldValue.TrimStart(' ');
+                            if (columnName.StartsWith(" "))
+                                columnName = columnName.TrimStart(' ');
 
-                            if (fieldValue.EndsWith(" "))
-                                fieldValue = fieldValue.TrimEnd(' ');
+                            if (columnName.EndsWith(" "))
+                                columnName = columnName.TrimEnd(' ');
 
                             // A column name that the reader does not have throws. The per-field
                             // catch then logs it and leaves this field out of the record.
-                            igall[i] = reader[fieldValue].ToString();
+                            columnValues[i] = reader[columnName].ToString();
                             i++;
                         }
 
-                        var s = field.Format;
-                        var o = igall;
-
                         // Format may use fewer placeholders than there are columns. A placeholder
                         // index beyond the column count throws and drops the field.
-                        var formatedField = string.Format(s, o);
+                        var formatedField = string.Format(field.Format, columnValues);
 
                         // A Fieldname that repeats within the table's fields throws on Add, so
                         // only its first occurrence is kept.
@@ -1305,7 +1299,7 @@ namespace brarenia.ObjectSync
         /// <summary>
         /// The add values to the updatetable.
         /// </summary>
-        /// <param name="creditor">
+        /// <param name="record">
         /// The reader.
         /// </param>
         /// <param name="keyValue">
@@ -1314,11 +1308,11 @@ namespace brarenia.ObjectSync
         /// <param name="newHash">
         /// The new Hash.
         /// </param>
-        private void AddToUpdateTable(XdvObject creditor, string keyValue, int newHash)
+        private void AddToUpdateTable(XdvObject record, string keyValue, int newHash)
         {
             try
             {
-                var fieldValue = string.Empty;
+                var columnName = string.Empty;
                 var update = new Dictionary<string, string>();
 
                 // Create content
@@ -1327,32 +1321,29 @@ namespace brarenia.ObjectSync
                     try
                     {
                         var fields = field.Display.Split(',');
-                        var igall = new string[fields.Length];
+                        var columnValues = new string[fields.Length];
                         var i = 0;
                         foreach (var f in fields)
                         {
-                            fieldValue = f;
-                            if (fieldValue.StartsWith(" ") && fieldValue.EndsWith(" "))
+                            columnName = f;
+                            if (columnName.StartsWith(" ") && columnName.EndsWith(" "))
                             {
-                                fieldValue = fieldValue.TrimStart(' ');
-                                fieldValue = fieldValue.TrimEnd(' ');
+                                columnName = columnName.TrimStart(' ');
+                                columnName = columnName.TrimEnd(' ');
                             }
 
-                            if (fieldValue.StartsWith(" "))
-                                fieldValue = fieldValue.TrimStart(' ');
+                            if (columnName.StartsWith(" "))
+                                columnName = columnName.TrimStart(' ');
 
-                            if (fieldValue.EndsWith(" "))
-                                fieldValue = fieldValue.TrimEnd(' ');
+                            if (columnName.EndsWith(" "))
+                                columnName = columnName.TrimEnd(' ');
 
-                            igall[i] = Convert.ToString(creditor.GetPropertyValue(fieldValue));
+                            columnValues[i] = Convert.ToString(record.GetPropertyValue(columnName));
 
                             i++;
                         }
 
-                        var s = field.Format;
-                        var o = igall;
-
-                        var formatedField = string.Format(s, o);
+                        var formatedField = string.Format(field.Format, columnValues);
 
                         update.Add(field.Fieldname, formatedField);
                     }
