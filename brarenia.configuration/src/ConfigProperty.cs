@@ -23,13 +23,13 @@ namespace brarenia.configuration
           FieldValue = fieldValue;
           FieldDesription = description;
           // The type code is taken once here; assigning FieldValue later does not update FieldTyp.
-          FieldTyp = GetFieldTye(fieldValue);
+          FieldTyp = GetFieldType(fieldValue);
         }
         /// <summary>
         /// Matches the exact runtime type only, so long, float, decimal, subclasses or other list
         /// types fall through to "S". A null value throws at GetType.
         /// </summary>
-        private string GetFieldTye(object fieldValue)
+        private string GetFieldType(object fieldValue)
         {
           if (Equals(fieldValue.GetType(),typeof(int)))
             return "N";

@@ -224,8 +224,7 @@ namespace brarenia.dv
             if (string.IsNullOrEmpty(fieldName))
                 throw new ArgumentNullException("Fieldname");
 
-            dvObjectProperty newProperty = null;
-            newProperty = new dvObjectProperty();
+            dvObjectProperty newProperty = new dvObjectProperty();
             newProperty.FieldName = fieldName;
 
             // Only exact type matches count. A nullable or other type, such as int? or long,
